@@ -25,7 +25,7 @@ public class AlertViewController : MonoBehaviour
 
 
     //The show function class for a message with no title
-    public void Show(string message, AlertClosed alertClosed) // receiving the message and the AlertClosed function
+    public void Show(string message, AlertClosed alertClosed = null) // receiving the message and the AlertClosed function
     {
         this.alertPanel.SetActive(true); // Activate the alertPanel
         this.titleLabel.gameObject.SetActive(false);// Desactivate the title

@@ -25,6 +25,7 @@ public class LoginMethodViewController : MonoBehaviour, IFocusable
 		gameCenterButton.SetActive(false);
 		googlePlayGameServicesButton.SetActive(true);
 		GooglePlayGames.PlayGamesPlatform.Activate();
+		FB.Init(() => Debug.Log("Facebook initialized"));
 	}
 	
 	public void Open()

@@ -4,7 +4,7 @@ public class MenuViewController : MonoBehaviour, IFocusable
 {
 	public GameObject lighthouse;
 	public Material lighthouseAlternateMaterial;
-	public ConnectViewController connectViewController;
+	public LoginMethodViewController connectViewController;
 	public SettingsViewController settingsViewController;
 	public QuitGameViewController quitGameViewController;
 	public LocalGameViewController localGameViewController;

@@ -35,6 +35,7 @@ public class ShopViewController : MonoBehaviour, IFocusable
         StoreEvents.OnRestoreTransactionsFinished += OnRestoreTransactionsFinished;
         StoreEvents.OnUnexpectedErrorInStore += OnUnexpectedErrorInStore;
 
+        SoomlaStore.Initialize(new BattleshipAssets());
         BuildShopList();
         PrintInventory();
     }

@@ -2,7 +2,7 @@ using System.Collections;
 using UnityEngine;
 
 /// <summary>
-/// Socket policy tester, queries a policy server on 192.168.1.22 to fetch a 
+/// Socket policy tester, queries a policy server on policyHost to fetch a 
 /// socket policy and logs whether it was received.
 /// </summary>
 public class SocketPolicyTester : MonoBehaviour
@@ -24,6 +24,11 @@ public class SocketPolicyTester : MonoBehaviour
     /// </summary>
     public const int TIMEOUT = 2000;
     #endregion
+
+    /// <summary>
+    /// Policy server's host, POLICY_IP unless the scene sets it
+    /// </summary>
+    public string policyHost = POLICY_IP;
 
     #region Data
     /// <summary>
@@ -54,6 +59,7 @@ public class SocketPolicyTester : MonoBehaviour
     /// </summary>
     public void Start()
     {
+        StartCoroutine(fetchPolicy());
     }
 
     /// <summary>
@@ -80,7 +86,7 @@ public class SocketPolicyTester : MonoBehaviour
     private IEnumerator fetchPolicy()
     {
         // Request the policy
-        policyFetched = Security.PrefetchSocketPolicy(POLICY_IP, PORT, TIMEOUT);
+        policyFetched = Security.PrefetchSocketPolicy(policyHost, PORT, TIMEOUT);
 
         // Wait until 2 seconds have elapsed
         while (!policyFetched && elapsedTime < 2f)

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: Component, Behaviour, MonoBehaviour and coroutines
-// (a plain engine so the game's scripts run; no renderer).
+// Stand-in for the Unity engine: Component, Behaviour, MonoBehaviour and coroutines.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -37,36 +36,6 @@ namespace UnityEngine
 		{
 			return m_GameObject.GetComponent<T>();
 		}
-
-		public Component GetComponent(Type type)
-		{
-			return m_GameObject.GetComponent(type);
-		}
-
-		public T[] GetComponents<T>()
-		{
-			return m_GameObject.GetComponents<T>();
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			return m_GameObject.GetComponents(type);
-		}
-
-		public T GetComponentInChildren<T>()
-		{
-			return m_GameObject.GetComponentInChildren<T>();
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			return m_GameObject.GetComponentInChildren(type);
-		}
-
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-		{
-			return m_GameObject.GetComponentsInChildren<T>(includeInactive);
-		}
 	}
 
 	public class Behaviour : Component
@@ -100,24 +69,6 @@ namespace UnityEngine
 				return null;
 			}
 			return Engine.StartCoroutine(this, routine);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null) {
-				routine.done = true;
-				coroutines.Remove(routine);
-			}
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine c in coroutines) {
-				if (c.routine == routine) {
-					c.done = true;
-				}
-			}
-			coroutines.RemoveAll(c => c.routine == routine);
 		}
 
 		public void StopAllCoroutines()

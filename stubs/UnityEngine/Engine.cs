@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: the engine itself (a plain engine so the game's scripts run; no renderer).
-// The host program and the tests drive it: frames, input, scene loading, prefabs.
+// Stand-in for the Unity engine: the engine itself, driven by the host and the tests (frames, input, scenes, prefabs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -461,7 +460,7 @@ namespace UnityEngine
 		// ---- Instantiate ----
 
 		// A deep copy of the hierarchy; references inside it point to the copies. Returns the copy of original.
-		internal static Object Instantiate(Object original, bool place, Vector3 position, Quaternion rotation)
+		internal static Object Instantiate(Object original)
 		{
 			GameObject source = original as GameObject;
 			if ((object)source == null && original is Component) {
@@ -478,8 +477,8 @@ namespace UnityEngine
 				}
 			}
 			copy.name = source.name + "(Clone)";
-			copy.transform.localPosition = place ? position : source.transform.position;
-			copy.transform.localEulerAngles = place ? rotation.eulerAngles : source.transform.eulerAngles;
+			copy.transform.localPosition = source.transform.position;
+			copy.transform.localEulerAngles = source.transform.eulerAngles;
 			Refresh(copy);
 			return map[original];
 		}

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: GameObject, a named, activatable holder of components
-// (a plain engine so the game's scripts run; no renderer).
+// Stand-in for the Unity engine: GameObject, a named, activatable holder of components.
 using System;
 using System.Collections.Generic;
 
@@ -14,10 +13,6 @@ namespace UnityEngine
 		internal bool dontDestroyOnLoad;
 		// Set while its destruction runs, so OnDisable/OnDestroy can't bring it back to life.
 		internal bool destroying;
-
-		public GameObject() : this("New Game Object")
-		{
-		}
 
 		public GameObject(string name) : this(name, true)
 		{
@@ -77,10 +72,8 @@ namespace UnityEngine
 		public Component AddComponent(Type componentType)
 		{
 			foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true)) {
-				foreach (Type type in new Type[] { required.m_Type0, required.m_Type1, required.m_Type2 }) {
-					if (type != null && GetComponent(type) == null) {
-						AddComponent(type);
-					}
+				if (GetComponent(required.m_Type0) == null) {
+					AddComponent(required.m_Type0);
 				}
 			}
 			if (typeof(Transform).IsAssignableFrom(componentType)) {
@@ -104,7 +97,6 @@ namespace UnityEngine
 			rect.m_GameObject = this;
 			rect.localPosition = old.localPosition;
 			rect.localEulerAngles = old.localEulerAngles;
-			rect.localScale = old.localScale;
 			rect.m_Parent = old.m_Parent;
 			if ((object)old.m_Parent != null) {
 				List<Transform> siblings = old.m_Parent.children;
@@ -137,56 +129,7 @@ namespace UnityEngine
 
 		public T[] GetComponents<T>()
 		{
-			return Array.ConvertAll(GetComponents(typeof(T)), c => (T)(object)c);
-		}
-
-		public Component[] GetComponents(Type type)
-		{
-			return components.FindAll(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
-		}
-
-		// Depth first, self included, on active GameObjects only (as Unity).
-		public T GetComponentInChildren<T>()
-		{
-			return (T)(object)GetComponentInChildren(typeof(T));
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			if (!activeInHierarchy) {
-				return null;
-			}
-			Component found = GetComponent(type);
-			if (found != null) {
-				return found;
-			}
-			foreach (Transform child in m_Transform.children) {
-				found = child.gameObject.GetComponentInChildren(type);
-				if (found != null) {
-					return found;
-				}
-			}
-			return null;
-		}
-
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-		{
-			List<T> found = new List<T>();
-			CollectInChildren(includeInactive, found);
-			return found.ToArray();
-		}
-
-		void CollectInChildren<T>(bool includeInactive, List<T> found)
-		{
-			if (!includeInactive && !activeInHierarchy) {
-				return;
-			}
-			foreach (Component c in GetComponents(typeof(T))) {
-				found.Add((T)(object)c);
-			}
-			foreach (Transform child in m_Transform.children) {
-				child.gameObject.CollectInChildren(includeInactive, found);
-			}
+			return components.FindAll(c => !c.destroyed && c is T).ConvertAll(c => (T)(object)c).ToArray();
 		}
 	}
 }

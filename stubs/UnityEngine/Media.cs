@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine's assets and sound: AudioSource (prints what it plays instead of playing it),
-// AudioClip, Sprite, Material and Renderer (nothing is drawn; materials only keep a name and a colour).
+// Stand-in for the Unity engine's assets and sound: AudioSource prints what it plays; nothing is drawn.
 using System.Globalization;
 
 namespace UnityEngine

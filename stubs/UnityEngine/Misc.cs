@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: Time, Application, PlayerPrefs (a JSON file), Resources (JSON text files), Debug,
-// Input (set by the host through Engine) and their enums (a plain engine so the game's scripts run; no renderer).
+// Stand-in for the Unity engine: Time, Application, PlayerPrefs (a JSON file), Resources (JSON files), Debug, Input.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -58,30 +57,15 @@ namespace UnityEngine
 		}
 
 		static readonly Dictionary<string, SystemLanguage> languages = new Dictionary<string, SystemLanguage> {
-			{ "af", SystemLanguage.Afrikaans }, { "ar", SystemLanguage.Arabic }, { "eu", SystemLanguage.Basque },
-			{ "be", SystemLanguage.Belarusian }, { "bg", SystemLanguage.Bulgarian }, { "ca", SystemLanguage.Catalan },
-			{ "zh", SystemLanguage.Chinese }, { "cs", SystemLanguage.Czech }, { "da", SystemLanguage.Danish },
-			{ "nl", SystemLanguage.Dutch }, { "en", SystemLanguage.English }, { "et", SystemLanguage.Estonian },
-			{ "fo", SystemLanguage.Faroese }, { "fi", SystemLanguage.Finnish }, { "fr", SystemLanguage.French },
-			{ "de", SystemLanguage.German }, { "el", SystemLanguage.Greek }, { "he", SystemLanguage.Hebrew },
-			{ "hu", SystemLanguage.Hungarian }, { "is", SystemLanguage.Icelandic }, { "id", SystemLanguage.Indonesian },
-			{ "it", SystemLanguage.Italian }, { "ja", SystemLanguage.Japanese }, { "ko", SystemLanguage.Korean },
-			{ "lv", SystemLanguage.Latvian }, { "lt", SystemLanguage.Lithuanian }, { "nb", SystemLanguage.Norwegian },
-			{ "nn", SystemLanguage.Norwegian }, { "no", SystemLanguage.Norwegian }, { "pl", SystemLanguage.Polish },
-			{ "pt", SystemLanguage.Portuguese }, { "ro", SystemLanguage.Romanian }, { "ru", SystemLanguage.Russian },
-			{ "sr", SystemLanguage.SerboCroatian }, { "hr", SystemLanguage.SerboCroatian }, { "sk", SystemLanguage.Slovak },
-			{ "sl", SystemLanguage.Slovenian }, { "es", SystemLanguage.Spanish }, { "sv", SystemLanguage.Swedish },
-			{ "th", SystemLanguage.Thai }, { "tr", SystemLanguage.Turkish }, { "uk", SystemLanguage.Ukrainian },
-			{ "vi", SystemLanguage.Vietnamese },
+			{ "en", SystemLanguage.English }, { "fr", SystemLanguage.French }, { "de", SystemLanguage.German },
+			{ "it", SystemLanguage.Italian }, { "pt", SystemLanguage.Portuguese }, { "es", SystemLanguage.Spanish },
 		};
 	}
 
+	// Unity's values.
 	public enum SystemLanguage
 	{
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian,
-		Faroese, Finnish, French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean,
-		Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish,
-		Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+		English = 10, French = 14, German = 15, Italian = 21, Portuguese = 28, Spanish = 34, Unknown = 42
 	}
 
 	// In memory, loaded from Engine.PrefsPath (a JSON object) at first use, written back on Save.
@@ -107,16 +91,10 @@ namespace UnityEngine
 			try {
 				using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(Engine.PrefsPath))) {
 					foreach (JsonProperty p in doc.RootElement.EnumerateObject()) {
-						int i;
 						if (p.Value.ValueKind == JsonValueKind.String) {
 							loaded[p.Name] = p.Value.GetString();
 						} else if (p.Value.ValueKind == JsonValueKind.Number) {
-							string raw = p.Value.GetRawText();
-							if (raw.IndexOfAny(new[] { '.', 'e', 'E' }) < 0 && p.Value.TryGetInt32(out i)) {
-								loaded[p.Name] = i;
-							} else {
-								loaded[p.Name] = p.Value.GetSingle();
-							}
+							loaded[p.Name] = p.Value.GetSingle();
 						}
 					}
 				}
@@ -151,11 +129,6 @@ namespace UnityEngine
 			Prefs.Remove(key);
 		}
 
-		public static void DeleteAll()
-		{
-			Prefs.Clear();
-		}
-
 		public static void SetString(string key, string value)
 		{
 			Prefs[key] = value;
@@ -172,46 +145,15 @@ namespace UnityEngine
 			return Prefs.TryGetValue(key, out value) && value is string ? (string)value : defaultValue;
 		}
 
-		public static void SetInt(string key, int value)
-		{
-			Prefs[key] = value;
-		}
-
-		public static int GetInt(string key)
-		{
-			return GetInt(key, 0);
-		}
-
-		public static int GetInt(string key, int defaultValue)
-		{
-			object value;
-			return Prefs.TryGetValue(key, out value) && value is int ? (int)value : defaultValue;
-		}
-
 		public static void SetFloat(string key, float value)
 		{
 			Prefs[key] = value;
 		}
 
-		public static float GetFloat(string key)
-		{
-			return GetFloat(key, 0f);
-		}
-
-		// A whole float comes back from the file as an int; it is still read here.
 		public static float GetFloat(string key, float defaultValue)
 		{
 			object value;
-			if (!Prefs.TryGetValue(key, out value)) {
-				return defaultValue;
-			}
-			if (value is float) {
-				return (float)value;
-			}
-			if (value is int) {
-				return (int)value;
-			}
-			return defaultValue;
+			return Prefs.TryGetValue(key, out value) && value is float ? (float)value : defaultValue;
 		}
 	}
 
@@ -254,11 +196,6 @@ namespace UnityEngine
 			Engine.Log(Text(message));
 		}
 
-		public static void LogWarning(object message)
-		{
-			Engine.Log("Warning: " + Text(message));
-		}
-
 		public static void LogError(object message)
 		{
 			Engine.Log("Error: " + Text(message));
@@ -298,18 +235,7 @@ namespace UnityEngine
 			return button == 0 && mouseUp;
 		}
 
-		// A key pressed through Engine.PressKey is down, held and up during one frame.
-		public static bool GetKey(KeyCode key)
-		{
-			return keysPressed.Contains(key);
-		}
-
 		public static bool GetKeyDown(KeyCode key)
-		{
-			return keysPressed.Contains(key);
-		}
-
-		public static bool GetKeyUp(KeyCode key)
 		{
 			return keysPressed.Contains(key);
 		}
@@ -337,16 +263,9 @@ namespace UnityEngine
 		Return = 13,
 		Escape = 27,
 		Space = 32,
-		Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-		A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-		Delete = 127,
 		UpArrow = 273,
 		DownArrow = 274,
 		RightArrow = 275,
-		LeftArrow = 276,
-		Menu = 319,
-		Mouse0 = 323,
-		Mouse1 = 324,
-		Mouse2 = 325
+		LeftArrow = 276
 	}
 }

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: UnityEngine.Object, the base of engine objects, and the attributes the scripts use
-// (a plain engine so the game's scripts run; no renderer).
+// Stand-in for the Unity engine: UnityEngine.Object, the base of engine objects, and the attributes the scripts use.
 using System;
 using System.Collections.Generic;
 
@@ -61,29 +60,9 @@ namespace UnityEngine
 			Engine.RequestDestroy(obj, t);
 		}
 
-		public static void DestroyImmediate(Object obj)
-		{
-			Engine.DestroyNow(obj);
-		}
-
-		public static Object Instantiate(Object original)
-		{
-			return Engine.Instantiate(original, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-		{
-			return Engine.Instantiate(original, true, position, rotation);
-		}
-
 		public static T Instantiate<T>(T original) where T : Object
 		{
-			return (T)Engine.Instantiate(original, false, Vector3.zero, Quaternion.identity);
-		}
-
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-		{
-			return (T)Engine.Instantiate(original, true, position, rotation);
+			return (T)Engine.Instantiate(original);
 		}
 
 		// Marks the root of the object's hierarchy: Application.LoadLevel keeps it.
@@ -145,25 +124,10 @@ namespace UnityEngine
 	public sealed class RequireComponent : Attribute
 	{
 		public Type m_Type0;
-		public Type m_Type1;
-		public Type m_Type2;
 
 		public RequireComponent(Type requiredComponent)
 		{
 			m_Type0 = requiredComponent;
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-		}
-
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
-		{
-			m_Type0 = requiredComponent;
-			m_Type1 = requiredComponent2;
-			m_Type2 = requiredComponent3;
 		}
 	}
 }

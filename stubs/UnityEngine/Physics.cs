@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: a top-down Camera, Ray, Plane, Physics.Raycast against BoxColliders
-// (a plain engine so the game's scripts run; no renderer).
+// Stand-in for the Unity engine: a top-down Camera, Ray, Plane, Physics.Raycast against BoxColliders.
 using System;
 
 namespace UnityEngine
@@ -37,12 +36,10 @@ namespace UnityEngine
 
 		public Vector3 origin {
 			get { return m_Origin; }
-			set { m_Origin = value; }
 		}
 
 		public Vector3 direction {
 			get { return m_Direction; }
-			set { m_Direction = value.normalized; }
 		}
 
 		public Vector3 GetPoint(float distance)
@@ -62,20 +59,12 @@ namespace UnityEngine
 			m_Distance = -Vector3.Dot(m_Normal, inPoint);
 		}
 
-		public Vector3 normal {
-			get { return m_Normal; }
-		}
-
-		public float distance {
-			get { return m_Distance; }
-		}
-
 		// As Unity: false when the ray is parallel (enter 0) or points away (enter negative).
 		public bool Raycast(Ray ray, out float enter)
 		{
 			float vdot = Vector3.Dot(ray.direction, m_Normal);
 			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-			if (Mathf.Approximately(vdot, 0f)) {
+			if (vdot == 0f) {
 				enter = 0f;
 				return false;
 			}
@@ -87,23 +76,10 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		internal Collider m_Collider;
-		internal Vector3 m_Point;
 		internal float m_Distance;
 
 		public Collider collider {
 			get { return m_Collider; }
-		}
-
-		public Vector3 point {
-			get { return m_Point; }
-		}
-
-		public float distance {
-			get { return m_Distance; }
-		}
-
-		public Transform transform {
-			get { return (object)m_Collider == null ? null : m_Collider.transform; }
 		}
 	}
 
@@ -178,7 +154,6 @@ namespace UnityEngine
 						hit = true;
 						hitInfo.m_Collider = box;
 						hitInfo.m_Distance = distance;
-						hitInfo.m_Point = ray.GetPoint(distance);
 					}
 				}
 			}

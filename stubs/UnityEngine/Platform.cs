@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine's platform services: Social (sign-in), WWWForm, the on-screen keyboard
-// (TouchScreenKeyboard, typed into by the host through Engine.TypeIntoKeyboard) and Security (socket policy).
+// Stand-in for the Unity engine's platform services: Social, WWWForm, TouchScreenKeyboard, Security (socket policy).
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
@@ -61,23 +60,12 @@ namespace UnityEngine
 		{
 			fields.Add(new KeyValuePair<string, string>(fieldName, value));
 		}
-
-		public void AddField(string fieldName, int i)
-		{
-			AddField(fieldName, i.ToString());
-		}
 	}
 
 	public enum TouchScreenKeyboardType
 	{
-		Default,
-		ASCIICapable,
-		NumbersAndPunctuation,
-		URL,
-		NumberPad,
-		PhonePad,
-		NamePhonePad,
-		EmailAddress
+		Default = 0,
+		EmailAddress = 7
 	}
 
 	public class TouchScreenKeyboard
@@ -92,16 +80,14 @@ namespace UnityEngine
 
 		public string text;
 		public bool done;
-		public bool active;
 
 		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType, bool autocorrection, bool multiline, bool secure, bool alert, string textPlaceholder)
 		{
-			opened = new TouchScreenKeyboard { text = text, active = true };
+			opened = new TouchScreenKeyboard { text = text };
 			Engine.Log("keyboard: " + textPlaceholder);
 			return opened;
 		}
 
-		// Engine.TypeIntoKeyboard: the open keyboard gets the text and is done. False when none is open.
 		internal static bool Finish(string text)
 		{
 			if (opened == null) {
@@ -109,7 +95,6 @@ namespace UnityEngine
 			}
 			opened.text = text;
 			opened.done = true;
-			opened.active = false;
 			opened = null;
 			return true;
 		}

@@ -1,18 +1,15 @@
-// Stand-in for the Unity engine: Transform and RectTransform (a plain engine so the game's scripts run; no renderer).
-// Only the Y rotation (yaw) moves positions; the other angles and the scale are kept as values.
+// Stand-in for the Unity engine: Transform and RectTransform. Only the Y rotation (yaw) moves positions.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class Transform : Component, IEnumerable
+	public class Transform : Component
 	{
 		[NonSerialized] internal Transform m_Parent;
 		[NonSerialized] internal List<Transform> children = new List<Transform>();
 		Vector3 m_LocalPosition;
 		Vector3 m_LocalEulerAngles;
-		Vector3 m_LocalScale = Vector3.one;
 
 		public Vector3 localPosition {
 			get { return m_LocalPosition; }
@@ -27,22 +24,12 @@ namespace UnityEngine
 		// Angles are kept in [0, 360), as Unity reports them.
 		public Vector3 localEulerAngles {
 			get { return m_LocalEulerAngles; }
-			set { m_LocalEulerAngles = Quaternion.Normalize(value); }
+			set { m_LocalEulerAngles = Normalize(value); }
 		}
 
 		public Vector3 eulerAngles {
-			get { return (object)m_Parent == null ? m_LocalEulerAngles : Quaternion.Normalize(m_Parent.eulerAngles + m_LocalEulerAngles); }
+			get { return (object)m_Parent == null ? m_LocalEulerAngles : Normalize(m_Parent.eulerAngles + m_LocalEulerAngles); }
 			set { localEulerAngles = (object)m_Parent == null ? value : value - m_Parent.eulerAngles; }
-		}
-
-		public Quaternion rotation {
-			get { return Quaternion.Euler(eulerAngles); }
-			set { eulerAngles = value.eulerAngles; }
-		}
-
-		public Vector3 localScale {
-			get { return m_LocalScale; }
-			set { m_LocalScale = value; }
 		}
 
 		public Transform parent {
@@ -56,11 +43,6 @@ namespace UnityEngine
 
 		public int childCount {
 			get { return children.Count; }
-		}
-
-		public void SetParent(Transform parent)
-		{
-			SetParent(parent, true);
 		}
 
 		public void SetParent(Transform parent, bool worldPositionStays)
@@ -90,11 +72,6 @@ namespace UnityEngine
 			return children[index];
 		}
 
-		public int GetSiblingIndex()
-		{
-			return (object)m_Parent == null ? 0 : m_Parent.children.IndexOf(this);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if ((object)m_Parent == null) {
@@ -106,7 +83,7 @@ namespace UnityEngine
 		}
 
 		// A child by name, or a path of names ("a/b"); inactive children too.
-		public Transform Find(string name)
+		public Transform FindChild(string name)
 		{
 			Transform current = this;
 			foreach (string part in name.Split('/')) {
@@ -123,11 +100,6 @@ namespace UnityEngine
 				current = next;
 			}
 			return current;
-		}
-
-		public Transform FindChild(string name)
-		{
-			return Find(name);
 		}
 
 		public void Rotate(float xAngle, float yAngle, float zAngle)
@@ -166,9 +138,15 @@ namespace UnityEngine
 			return new Vector3((float)(v.x * c + v.z * s), v.y, (float)(-v.x * s + v.z * c));
 		}
 
-		public IEnumerator GetEnumerator()
+		static Vector3 Normalize(Vector3 angles)
 		{
-			return children.ToArray().GetEnumerator();
+			return new Vector3(Repeat(angles.x), Repeat(angles.y), Repeat(angles.z));
+		}
+
+		static float Repeat(float t)
+		{
+			float r = t - (float)Math.Floor(t / 360f) * 360f;
+			return r >= 360f ? 0f : r;
 		}
 	}
 

@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine's UI (UnityEngine.UI, Canvas, CanvasRenderer): components that only keep their state;
-// nothing is drawn. The host reads them and plays the user (e.g. button.onClick.Invoke()).
+// Stand-in for the Unity engine's UI (UnityEngine.UI, Canvas, CanvasRenderer): components that only keep their state.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 

@@ -105,7 +105,16 @@ public class Host
 				Print("> " + what + ": " + Call(w[1], w.Skip(2).ToArray()));
 				break;
 			case "type":
-				Field<InputField>(w[1]).text = w.Length > 2 ? line.Substring(line.IndexOf(w[1]) + w[1].Length).Trim() : "";
+				InputField input = Field<InputField>(w[1]);
+				string typed = w.Length > 2 ? line.Substring(line.IndexOf(w[1]) + w[1].Length).Trim() : "";
+				InputKeyboardOpener opener = input.GetComponent<InputKeyboardOpener>();
+				if (opener != null) {
+					// On the field's on-screen keyboard: the opener's coroutine puts the text in during the frame below.
+					opener.OpenKeyboard();
+					Engine.TypeIntoKeyboard(typed);
+				} else {
+					input.text = typed;
+				}
 				Print("> " + line);
 				break;
 			case "click":
@@ -398,6 +407,9 @@ public class Host
 		Component c = t == typeof(Transform) || t == typeof(RectTransform) ? go.transform : go.AddComponent(t);
 		if (c is Button) {
 			go.AddComponent<ButtonSound>().clip = new AudioClip("click");
+		}
+		if (c is InputField) {
+			go.AddComponent<InputKeyboardOpener>();
 		}
 		if (c is Renderer renderer) {
 			renderer.sharedMaterial = new Material(name);

@@ -202,12 +202,8 @@ public class OfflineJobsTests : HostTest
 		scroll.OnDrag(drag);
 		Assert.Equal(30f, scroll.content.anchoredPosition.y);
 
-		InputKeyboardOpener opener = new GameObject("field", typeof(InputKeyboardOpener)).GetComponent<InputKeyboardOpener>();
-		Run("frames 1");
-		opener.OpenKeyboard();
-		Assert.True(Engine.TypeIntoKeyboard("ann@example.com"));
-		Run("frames 1");
-		Assert.Equal("ann@example.com", opener.GetComponent<InputField>().text);
+		Assert.Contains("keyboard: ", Run("type LoginEmailViewController.emailField ann@example.com"));
+		Assert.Equal("ann@example.com", Find<LoginEmailViewController>().emailField.text);
 	}
 
 	[Fact]

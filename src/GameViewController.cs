@@ -168,7 +168,7 @@ public class GameViewController : MonoBehaviour {
 	private void SendPing() {
 		Online.Instance.Send(MessageFactory.CreatePingMessage());
 		Debug.Log("unansweredPings=" + unansweredPings);
-		if (unansweredPings > 3) {
+		if (unansweredPings == 4) {
 			Online.Instance.Disconnect();
 			AlertViewController.Instance.Show(Localization.Instance.Localize("ConnectionLostMessage"), GoToMenu);
 		}

@@ -216,7 +216,7 @@ public class ProfileViewController : MonoBehaviour, IFocusable {
 		
 	private void SendPing() {
 		Online.Instance.Send(MessageFactory.CreatePingMessage());
-		if(unansweredPings > 3) {
+		if(unansweredPings == 4) {
 			Online.Instance.Disconnect();
 			AlertViewController.Instance.Show(Localization.Instance.Localize("ConnectionLostMessage"), GoToMenu);
 		}

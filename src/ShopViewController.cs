@@ -146,6 +146,7 @@ public class ShopViewController : MonoBehaviour, IFocusable
     public void Open(bool purchasedLifeLimitUpgrade) {
         FocusController.Instance.Push(this);
         shopPanel.SetActive(true);
+        errorOccurred = false;
 
         // Start IAB service in background
         SoomlaStore.StartIabServiceInBg();

@@ -8,8 +8,8 @@ public class SoundManager : MonoBehaviour
 		private AudioSource musicSource;
 
 		/// <summary>
-		/// A newly created instance gets two sources: one for one-shot sounds and one looping
-		/// source for music.
+		/// Every instance, created here or placed in a scene, gets two sources in Awake: one for
+		/// one-shot sounds and one looping source for music.
 		/// </summary>
 		public static SoundManager Instance {
 				get {
@@ -19,13 +19,17 @@ public class SoundManager : MonoBehaviour
 										GameObject go = new GameObject ("SoundManager", typeof (SoundManager));
 										DontDestroyOnLoad (go);
 										instance = go.GetComponent<SoundManager> ();
-										instance.soundSource = go.AddComponent<AudioSource> ();
-										instance.musicSource = go.AddComponent<AudioSource> ();
-										instance.musicSource.loop = true;
 								}
 						}
 						return instance;
 				}
+		}
+
+		void Awake ()
+		{
+				soundSource = gameObject.AddComponent<AudioSource> ();
+				musicSource = gameObject.AddComponent<AudioSource> ();
+				musicSource.loop = true;
 		}
 
 		void Start ()

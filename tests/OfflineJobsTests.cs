@@ -169,6 +169,7 @@ public class OfflineJobsTests : HostTest
 	public void ButtonsAndMusicSoundAtTheSavedVolume()
 	{
 		Start();
+		new GameObject("SoundManager", typeof(SoundManager)); // one placed in the scene is the one used
 		Assert.Contains("sound: click volume 1", Run("click SettingsViewController.logoutButton"));
 		SoundManager.Instance.UpdateMusicVolume(0.5f);
 		SoundManager.Instance.PlayMusic(new AudioClip("theme"));

@@ -284,7 +284,12 @@ public class OnlineTests : HostTest
 			Run(press);
 			Assert.True(shop.mainLayout.activeSelf && !shop.processingLayout.activeSelf);
 		}
-		StoreInventory.GiveItem(BattleshipAssets.LIFE_PACK_SMALL_PRODUCT_ID, 1); // owned: sent to the server
+		long userId = global::Online.Instance.userId;
+		global::Online.Instance.userId = 0; // unknown to the server: it refuses the item, which is sent again once the shop reopens
+		StoreInventory.GiveItem(BattleshipAssets.LIFE_PACK_SMALL_PRODUCT_ID, 1);
+		WaitForAlert("The purchase could not be processed.");
+		global::Online.Instance.userId = userId;
+		Call("AlertViewController.Close", "ProfileViewController.OpenShop");
 		WaitFor(() => Profile.purchaseDonePanel.activeSelf && Profile.extraLivesLabel.text == "Extra lives: 5");
 		Assert.Equal(0, StoreInventory.GetItemBalance(BattleshipAssets.LIFE_PACK_SMALL_PRODUCT_ID));
 	}

@@ -133,19 +133,19 @@ public class CPUPlayerController : MonoBehaviour {
                     int boatType = opponent.Grid.GetBoatType (c, r);
                     if (boatType >= 0) {
                         if (boatsAlive.Contains (boatType)) {
-                            weights [c, r] = -2;
+                            weights [c, r] = (int)AICellState.HIT;
                         } else {
                             // Adjust surrounding cells
                             for (int cc = c - 1; cc <= c + 1; ++cc) {
                                 for (int cr = r - 1; cr <= r + 1; ++cr) {
                                     if (opponent.Grid.IsInBounds (cc, cr)) {
-                                        weights [cc, cr] = -1;
+                                        weights [cc, cr] = (int)AICellState.IGNORE;
                                     }
                                 }
                             }
                         }
                     } else {
-                        weights [c, r] = -1;
+                        weights [c, r] = (int)AICellState.IGNORE;
                     }
                 }
 			}
@@ -176,10 +176,10 @@ public class CPUPlayerController : MonoBehaviour {
 			if (!p.Grid.IsInBounds(cc, cr)) {
                 return;
             }
-            if (weights [cc, cr] == -1) {
+            if (weights [cc, cr] == (int)AICellState.IGNORE) {
                 return;
             }
-            if (weights[cc, cr] == -2) {
+            if (weights[cc, cr] == (int)AICellState.HIT) {
                 canHit *= 10;
 			}
 		}
@@ -192,7 +192,7 @@ public class CPUPlayerController : MonoBehaviour {
             int weight = 1;
 
 			// If it is a shot, too bad, we can't count on those
-            if (weights[cc, cr] != -2 ) {
+            if (weights[cc, cr] != (int)AICellState.HIT) {
 				weights[cc, cr] += canHit * weight;
 			}
 		}

@@ -16,7 +16,7 @@ public class GameViewController : MonoBehaviour {
 	private Game game;
 
 	private int unansweredPings = 0;
-	private float pingTimer = 3f;
+	private float pingTimer = Online.PING_TIME;
 
 	public Game Game {
 		get {
@@ -78,7 +78,7 @@ public class GameViewController : MonoBehaviour {
 			pingTimer -= Time.deltaTime;
 			if (pingTimer <= 0f) {
 				SendPing();
-				pingTimer = 3f;
+				pingTimer = Online.PING_TIME;
 			}
 		}
 

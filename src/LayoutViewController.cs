@@ -21,7 +21,7 @@ public class LayoutViewController : MonoBehaviour, IFocusable {
 	private Hashtable gridLayoutB; 
 
 	private int unansweredPings = 0;
-	private float pingTimer = 3f;
+	private float pingTimer = Online.PING_TIME;
 
 	// Use this for initialization
 	void Start () {
@@ -132,7 +132,7 @@ public class LayoutViewController : MonoBehaviour, IFocusable {
 			pingTimer -= Time.deltaTime;
 			if (pingTimer <= 0f) {
 				SendPing();
-				pingTimer = 3f;
+				pingTimer = Online.PING_TIME;
 			}
 		}
 	}

@@ -40,7 +40,7 @@ public class ProfileViewController : MonoBehaviour, IFocusable {
 	private bool hasRank;
 
 	private int unansweredPings;
-	private float pingTimer = 3;
+	private float pingTimer = Online.PING_TIME;
 
 	void Start () {
 		FocusController.Instance.Push(this);
@@ -66,7 +66,7 @@ public class ProfileViewController : MonoBehaviour, IFocusable {
 		pingTimer -= Time.deltaTime;
 		if (pingTimer <= 0) {
 			SendPing();
-			pingTimer = 3;
+			pingTimer = Online.PING_TIME;
 		}
 
 		if (rechargeTimerRunning) {

@@ -62,7 +62,7 @@ public class SearchingGameViewController : MonoBehaviour {
 	}
 
 	public void Open() {
-		Online.Instance.Send (MessageFactory.CreateJoinRoomMessage ("automatchQueue", new Hashtable { { "GridLayout", gridLayout } }));
+		Online.Instance.Send (MessageFactory.CreateJoinRoomMessage (Online.AUTOMATCH_QUEUE_ID, new Hashtable { { "GridLayout", gridLayout } }));
 		ChangeState(State.WAITING_FOR_AUTOMATCH);
 	}
 
@@ -84,7 +84,7 @@ public class SearchingGameViewController : MonoBehaviour {
 
 	private void LeaveAutomatchQueue() {
 		leavingAutomatchQueue = true;
-		Online.Instance.Send(MessageFactory.CreateJoinRoomMessage("nomansland"));
+		Online.Instance.Send(MessageFactory.CreateJoinRoomMessage(Online.NO_MANS_LAND_ID));
 	}
 
 	private void ChangeState(State newState) {

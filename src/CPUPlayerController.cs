@@ -117,7 +117,6 @@ public class CPUPlayerController : MonoBehaviour {
 	private void ComputeWeights() {
 		Player opponent = this.game.GetOpponent();
         List<int> boatsAlive = opponent.Grid.GetBoatsAlive ();
-		CellState[,] grid = opponent.Grid.GridState;
 
 		// Reset all weights
 		for (int c = 0; c < 10; ++c) {

@@ -136,8 +136,8 @@ public class LeaderboardViewController : MonoBehaviour, IFocusable {
 		
 		if (response.status == 200) {
 			Hashtable jsonResponse = MiniJsonExtensions.hashtableFromJson(response.Text);
-			totalCount = int.Parse(jsonResponse[(string)"count"].ToString());
-			ArrayList entries = (ArrayList) jsonResponse[(string)"entries"];
+			totalCount = int.Parse(jsonResponse["count"].ToString());
+			ArrayList entries = (ArrayList) jsonResponse["entries"];
 			
 			ArrayList remove = new ArrayList();
 			if (loadingTop) {
@@ -168,8 +168,8 @@ public class LeaderboardViewController : MonoBehaviour, IFocusable {
 			
 			// Update rank variables
 			if (leaderboardEntries.Count > 0) {
-				topRank = int.Parse(((Hashtable) leaderboardEntries[0])[(string) "rank"].ToString());
-				bottomRank = int.Parse(((Hashtable) leaderboardEntries[leaderboardEntries.Count - 1])[(string) "rank"].ToString());
+				topRank = int.Parse(((Hashtable) leaderboardEntries[0])["rank"].ToString());
+				bottomRank = int.Parse(((Hashtable) leaderboardEntries[leaderboardEntries.Count - 1])["rank"].ToString());
 			} else {
 				topRank = 0;
 				bottomRank = 0;
@@ -189,7 +189,7 @@ public class LeaderboardViewController : MonoBehaviour, IFocusable {
 	private void AddRows(ArrayList entries, bool top) {
 		for (int i = 0; i < entries.Count; i++) {
 			Hashtable entry = (Hashtable) entries[i];
-			int rank = int.Parse(entry[(string) "rank"].ToString());
+			int rank = int.Parse(entry["rank"].ToString());
 			RectTransform myRank = (RectTransform) Instantiate(leaderboardCellPrefab);
 			myRank.name = "Rank " + rank;
 			myRank.SetParent(leaderboardList, false);
@@ -197,14 +197,14 @@ public class LeaderboardViewController : MonoBehaviour, IFocusable {
 				myRank.SetSiblingIndex(i);
 			}
 			LeaderboardCell myRankController = myRank.GetComponent<LeaderboardCell>();
-			myRankController.Init(rank, entry[(string) "alias"].ToString(), int.Parse(entry[(string) "points"].ToString()));
+			myRankController.Init(rank, entry["alias"].ToString(), int.Parse(entry["points"].ToString()));
 		}
 	}
 
 	private void RemoveRows(ArrayList entries) {
 		for (int i = 0; i < entries.Count; i++) {
 			Hashtable entry = (Hashtable) entries[i];
-			int rank = int.Parse(entry[(string) "rank"].ToString());
+			int rank = int.Parse(entry["rank"].ToString());
 			RectTransform myRank = (RectTransform) leaderboardList.FindChild("Rank " + rank);
 			Destroy(myRank.gameObject);
 			myRank.parent = null;

@@ -44,7 +44,7 @@ public class Localization : MonoBehaviour {
 
 		// Refreshes only the texts that are active now; texts enabled later must localize
 		// themselves.
-		TextLocalize[] textToLoc = GameObject.FindObjectsOfType<TextLocalize>() as TextLocalize[];
+		TextLocalize[] textToLoc = GameObject.FindObjectsOfType<TextLocalize>();
 
 		foreach (TextLocalize textloc in textToLoc)
 		{

@@ -92,15 +92,15 @@ public class LoginEmailViewController : MonoBehaviour, IFocusable {
 	}
 
 	private void OnAuthenticatedWithEmail(Hashtable jsonResponse) {
-		Debug.Log("OnAuthenticatedWithEmail userId=" + jsonResponse[(string)"userId"] + " alias=" + jsonResponse[(string)"alias"]);
+		Debug.Log("OnAuthenticatedWithEmail userId=" + jsonResponse["userId"] + " alias=" + jsonResponse["alias"]);
 		
 		// Save user data
 		PlayerPrefs.SetString(Setting.EMAIL.ToString(), requestEmail);
 		PlayerPrefs.SetString(Setting.PASSWORD.ToString(), requestPassword);
 		PlayerPrefs.Save();
 		
-		Online.Instance.userId = long.Parse(jsonResponse[(string)"userId"].ToString());
-		Online.Instance.alias = jsonResponse[(string)"alias"].ToString();
+		Online.Instance.userId = long.Parse(jsonResponse["userId"].ToString());
+		Online.Instance.alias = jsonResponse["alias"].ToString();
 		
 		Hide();
 		connectOnlineViewController.Open();

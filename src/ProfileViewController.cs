@@ -110,7 +110,7 @@ public class ProfileViewController : MonoBehaviour, IFocusable {
 				rankLabel.text = string.Format(Localization.Instance.Localize("ProfileRank"), rank+1, rankPercentage);
 			} else {
 				hasRank = false;
-				rankLabel.text = string.Format(Localization.Instance.Localize("ProfileUnranked"), new object[0]);
+				rankLabel.text = string.Format(Localization.Instance.Localize("ProfileUnranked"));
 			}
 
 			winLoseLabel.text = string.Format(Localization.Instance.Localize("ProfileWinLose"), wins, losses);

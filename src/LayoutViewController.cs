@@ -195,8 +195,8 @@ public class LayoutViewController : MonoBehaviour, IFocusable {
 				Hashtable layout = grid.SaveState();
 				PlayerPrefs.SetString(Setting.BOAT_LAYOUT_VERSION_2.ToString(), MiniJsonExtensions.toJson(layout));
 				PlayerPrefs.Save();
-				Hashtable gridLayoutA = Grid.RandomGrid();
-				Data.Instance.game = Game.BuildState(layout, Localization.Instance.Localize("PlayerName"), PlayerType.HUMAN, gridLayoutA, Localization.Instance.Localize("CpuName"), PlayerType.CPU);
+				Hashtable cpuLayout = Grid.RandomGrid();
+				Data.Instance.game = Game.BuildState(layout, Localization.Instance.Localize("PlayerName"), PlayerType.HUMAN, cpuLayout, Localization.Instance.Localize("CpuName"), PlayerType.CPU);
 				Application.LoadLevel("Game");
 			} 
 			

@@ -190,14 +190,14 @@ public class LeaderboardViewController : MonoBehaviour, IFocusable {
 		for (int i = 0; i < entries.Count; i++) {
 			Hashtable entry = (Hashtable) entries[i];
 			int rank = int.Parse(entry["rank"].ToString());
-			RectTransform myRank = (RectTransform) Instantiate(leaderboardCellPrefab);
-			myRank.name = "Rank " + rank;
-			myRank.SetParent(leaderboardList, false);
+			RectTransform leaderboardCell = (RectTransform) Instantiate(leaderboardCellPrefab);
+			leaderboardCell.name = "Rank " + rank;
+			leaderboardCell.SetParent(leaderboardList, false);
 			if (top) {
-				myRank.SetSiblingIndex(i);
+				leaderboardCell.SetSiblingIndex(i);
 			}
-			LeaderboardCell myRankController = myRank.GetComponent<LeaderboardCell>();
-			myRankController.Init(rank, entry["alias"].ToString(), int.Parse(entry["points"].ToString()));
+			LeaderboardCell leaderboardCellController = leaderboardCell.GetComponent<LeaderboardCell>();
+			leaderboardCellController.Init(rank, entry["alias"].ToString(), int.Parse(entry["points"].ToString()));
 		}
 	}
 
@@ -205,9 +205,9 @@ public class LeaderboardViewController : MonoBehaviour, IFocusable {
 		for (int i = 0; i < entries.Count; i++) {
 			Hashtable entry = (Hashtable) entries[i];
 			int rank = int.Parse(entry["rank"].ToString());
-			RectTransform myRank = (RectTransform) leaderboardList.FindChild("Rank " + rank);
-			Destroy(myRank.gameObject);
-			myRank.parent = null;
+			RectTransform leaderboardCell = (RectTransform) leaderboardList.FindChild("Rank " + rank);
+			Destroy(leaderboardCell.gameObject);
+			leaderboardCell.parent = null;
 		}
 	}
 }

@@ -229,11 +229,11 @@ public class ProfileViewController : MonoBehaviour, IFocusable {
 		
 	private void UpdateRechargeTimer() {
 		float timer = Mathf.Max(0f, rechargeTimer - (Time.realtimeSinceStartup - rechargeTimerStartedAt));
-		int timerInMsCeiling = (int) Mathf.Round (timer);
-		if(timerInMsCeiling < 60) {
-			rechargeTimerLabel.text = string.Format(Localization.Instance.Localize("ProfileRechargeInSeconds"), timerInMsCeiling);
+		int timerInSeconds = (int) Mathf.Round (timer);
+		if(timerInSeconds < 60) {
+			rechargeTimerLabel.text = string.Format(Localization.Instance.Localize("ProfileRechargeInSeconds"), timerInSeconds);
 		} else {
-			rechargeTimerLabel.text = string.Format(Localization.Instance.Localize("ProfileRechargeInMinutes"), timerInMsCeiling/60);
+			rechargeTimerLabel.text = string.Format(Localization.Instance.Localize("ProfileRechargeInMinutes"), timerInSeconds/60);
 		}
 	}
 
